@@ -1,0 +1,40 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace Dalnovo.Modules.Clipboard.Models
+{
+    public class ClipboardTextData : ClipboardData
+    {
+        public ETextFormat Format { get; }
+        public string RichContent { get; }
+        public string Content { get; }
+        public int ContentLength => Content.Length;
+
+        #region HASH
+
+        /// <summary>
+        /// Plain content is preferred. Rich content is hashed only when the plain text is blank or
+        /// whitespace.
+        /// </summary>
+        private static string ComputeHash(string richContent, string content)
+        {
+            var toBeParsed = string.IsNullOrWhiteSpace(content) ? richContent : content;
+
+            // Both empty gives an empty hash, so such entries compare equal.
+            if (string.IsNullOrEmpty(toBeParsed))
+                return string.Empty;
+
+            try
+            {
+                return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(toBeParsed)));
+            }
+            catch
+            {
+                return string.Empty;
+            }
+        }
+
+        #endregion
+    }
+}

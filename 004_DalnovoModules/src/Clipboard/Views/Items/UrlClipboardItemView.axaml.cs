@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace Dalnovo.Modules.Clipboard.Views.Items;
+
+public partial class UrlClipboardItemView : UserControl
+{
+    public UrlClipboardItemView()
+    {
+        InitializeComponent();
+    }
+}
