@@ -1,0 +1,7 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace Dalnovo.Common.Abstracts.ViewModels;
+
+public abstract class ViewModelBase : ObservableObject
+{
+}

@@ -1,0 +1,8 @@
+namespace Dalnovo.Common.Interops;
+
+public interface IStartupInterop
+{
+    bool IsAutorunEnabled();
+    void AutorunOnStartupEnable();
+    void AutorunOnStartupDisable();
+}
