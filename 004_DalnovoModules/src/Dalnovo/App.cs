@@ -19,7 +19,6 @@ using Dalnovo.Modules.Settings.ViewModels;
 using Dalnovo.Modules.Settings.Windows;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SharpHook.Native;
 
 namespace Dalnovo;
 

@@ -1,6 +1,5 @@
 using System;
 using Dalnovo.Common.Interops;
-using Dalnovo.Common.Interops.MacOSInterops;
 using Dalnovo.Common.Interops.WindowsInterops;
 using Dalnovo.Common.Services;
 using Dalnovo.Modules.Clipboard.Database;

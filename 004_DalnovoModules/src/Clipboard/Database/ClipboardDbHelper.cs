@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Dalnovo.Common.Helpers;
+using Microsoft.Data.Sqlite;
 
 namespace Dalnovo.Modules.Clipboard.Database
 {
@@ -13,9 +14,11 @@ namespace Dalnovo.Modules.Clipboard.Database
     {
         private static string DbPath => Path.Combine(StorageHelper.GetAppDataPath(), "clipboard.db");
         /// <summary>
-        /// The password is rebuilt on every access by GenerateUnicorn.
+        /// The password is rebuilt on every access by GenerateUnicorn. The builder quotes it, since it holds
+        /// quote and control characters.
         /// </summary>
-        public static string DbConnectionString => $"Data Source={DbPath};Password={GenerateUnicorn()}";
+        public static string DbConnectionString =>
+            new SqliteConnectionStringBuilder { DataSource = DbPath, Password = GenerateUnicorn() }.ToString();
         public static string GenerateUnicorn()
         {
             // placeholder key material

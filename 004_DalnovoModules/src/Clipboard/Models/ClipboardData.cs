@@ -1,4 +1,5 @@
 using System;
+using DeviceId;
 
 namespace Dalnovo.Modules.Clipboard.Models
 {
@@ -16,6 +17,20 @@ namespace Dalnovo.Modules.Clipboard.Models
         public DateTime Timestamp { get; }
         public string? AppId { get; set; }
         public string? AppName { get; set; }
+
+        /// <summary>
+        /// New content gets a new Id (built as ClipboardFileInfo builds its own), CacheId and UTC Timestamp;
+        /// content loaded from the database passes the stored ones.
+        /// </summary>
+        protected ClipboardData(string? appId, string? appName, string? id, string hash, string? cacheId, DateTime? timestamp)
+        {
+            Id = id ?? $"{new DeviceIdBuilder().AddMachineName()}_{Guid.NewGuid():N}";
+            CacheId = cacheId ?? Guid.NewGuid().ToString("N");
+            Hash = hash;
+            Timestamp = timestamp ?? DateTime.UtcNow;
+            AppId = appId;
+            AppName = appName;
+        }
 
         #region HASH
 

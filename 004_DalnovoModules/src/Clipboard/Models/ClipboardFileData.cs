@@ -11,6 +11,13 @@ namespace Dalnovo.Modules.Clipboard.Models
         public List<ClipboardFileInfo> Files { get; }
         public readonly int FilesCount;
 
+        public ClipboardFileData(string? appId, string? appName, List<ClipboardFileInfo> files, string? id = null, string? cacheId = null, string? hash = null, DateTime? timestamp = null)
+            : base(appId, appName, id, hash ?? ComputeHash(files), cacheId, timestamp)
+        {
+            Files = files;
+            FilesCount = files.Count;
+        }
+
         #region HASH
         /// <summary>
         /// The hash is independent of file order: the per-file hashes are sorted before being

@@ -13,6 +13,14 @@ namespace Dalnovo.Modules.Clipboard.Models
         public int Height => Image?.PixelSize.Height ?? 0;
         public long SizeBytes { get; }
 
+        public ClipboardImageData(string? appId, string? appName, Bitmap? image, string format, long sizeBytes, string? id = null, string? hash = null, string? cacheId = null, DateTime? timestamp = null)
+            : base(appId, appName, id, hash ?? ComputeHash(image), cacheId, timestamp)
+        {
+            Image = image;
+            Format = format;
+            SizeBytes = sizeBytes;
+        }
+
         #region HASH
 
         /// <summary>

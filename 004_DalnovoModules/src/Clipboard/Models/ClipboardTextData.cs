@@ -11,6 +11,14 @@ namespace Dalnovo.Modules.Clipboard.Models
         public string Content { get; }
         public int ContentLength => Content.Length;
 
+        public ClipboardTextData(string? appId, string? appName, string? richContent, string content, ETextFormat format, string? id = null, string? hash = null, string? cacheId = null, DateTime? timestamp = null)
+            : base(appId, appName, id, hash ?? ComputeHash(richContent ?? string.Empty, content), cacheId, timestamp)
+        {
+            RichContent = richContent;
+            Content = content;
+            Format = format;
+        }
+
         #region HASH
 
         /// <summary>

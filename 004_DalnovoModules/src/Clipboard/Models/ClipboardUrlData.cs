@@ -16,6 +16,14 @@ namespace Dalnovo.Modules.Clipboard.Models
         /// image.
         /// </summary>
         public string PreviewImageCachedName => "url_preview.png";
+        public ClipboardUrlData(string? appId, string? appName, string url, string? metaTitle, string? metaDescription, string? id = null, string? hash = null, string? cacheId = null, DateTime? timestamp = null)
+            : base(appId, appName, id, hash ?? ComputeHash(url), cacheId, timestamp)
+        {
+            Url = url;
+            MetaTitle = metaTitle;
+            MetaDescription = metaDescription;
+        }
+
         public string PreviewImageCachedPath => Path.Combine(Cache.GetFileCachePath(), CacheId, PreviewImageCachedName);
 
         #region HASH

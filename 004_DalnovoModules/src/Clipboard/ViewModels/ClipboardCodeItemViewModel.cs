@@ -3,7 +3,6 @@ using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Dalnovo.Common.Helpers;
 using Dalnovo.Modules.Clipboard.Models;
-using Dalnovo.Modules.Clipboard.Services.Handlers;
 using Microsoft.Extensions.DependencyInjection;
 using Dalnovo.Modules.Clipboard.Services.Caching;
 

@@ -37,6 +37,7 @@ public partial class ClipboardHexColorItemViewModel(IMemoryCachingService memory
         // The label is upper case while MetadataText keeps the original case, e.g. "#FF8800" and
         // "#ff8800".
         HexColorText = content.ToUpper();
+        ColorBrush = new SolidColorBrush(Color.Parse(content));
         ContentType = "Hex Color";
         MetadataText = content;
     }

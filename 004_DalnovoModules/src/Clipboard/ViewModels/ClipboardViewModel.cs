@@ -268,7 +268,7 @@ public partial class ClipboardViewModel : ObservableObject, IAsyncDisposable
     {
         // Content whose hash is already stored is not cached again. The existing entry is moved to
         // the top, or re-added if it is not in the loaded pages.
-        var existingData = await _dataCachingService.FindByHash(e.Hash);
+        var existingData = await _dataCachingService.GetItemByAsync(x => x.Hash == e.Data.Hash);
         if (existingData != null)
         {
             Dispatcher.UIThread.Post(() =>
@@ -427,7 +427,7 @@ public partial class ClipboardViewModel : ObservableObject, IAsyncDisposable
     {
         // Only text with an unknown format is inspected for a data URL, so text already recognized
         // as another format is never turned into a file.
-        if (clipboardData is ClipboardTextData { Format: TextFormat.Unknown } textData &&
+        if (clipboardData is ClipboardTextData { Format: ETextFormat.Unknown } textData &&
             Base64FileHelper.IsDataUrl(textData.Content))
         {
             // Extract the file bytes from the Base64 data URL

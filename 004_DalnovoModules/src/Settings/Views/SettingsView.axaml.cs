@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
@@ -32,6 +33,8 @@ public partial class SettingsView : UserControl
     public SettingsView()
     {
         InitializeComponent();
+        WindowPositionComboBox.ItemTemplate = new FuncDataTemplate<ComboBoxPosition>((_, _) => CreateItemTextBlock(nameof(ComboBoxPosition.Text)));
+        HistoryDurationComboBox.ItemTemplate = new FuncDataTemplate<ComboBoxHistory>((_, _) => CreateItemTextBlock(nameof(ComboBoxHistory.Text)));
         // The setup waits until the view is attached, because the data context may not be set in
         // the constructor, and the crypto setup methods do nothing while the view model is null.
         AttachedToVisualTree += (_, _) =>

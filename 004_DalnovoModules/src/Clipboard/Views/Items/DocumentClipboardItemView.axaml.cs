@@ -7,20 +7,10 @@ using Avalonia.Media;
 
 namespace Dalnovo.Modules.Clipboard.Views.Items;
 
-public class DocumentClipboardItemView : UserControl
+public partial class DocumentClipboardItemView : UserControl
 {
     public DocumentClipboardItemView()
     {
         InitializeComponent();
-    }
-
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.3.0")]
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-        }
     }
 }

@@ -1,0 +1,10 @@
+namespace Dalnovo.Modules.Clipboard.Models
+{
+    public enum ETextFormat
+    {
+        Unknown,
+        Plain,
+        Rtf,
+        Html
+    }
+}

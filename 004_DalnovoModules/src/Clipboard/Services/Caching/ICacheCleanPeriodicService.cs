@@ -1,0 +1,8 @@
+namespace Dalnovo.Modules.Clipboard.Services.Caching
+{
+    public interface ICacheCleanPeriodicService
+    {
+        void StartScheduler();
+        void StopScheduler();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dalnovo.Modules.Clipboard.Windows;
+
+public enum WindowPositionMode
+{
+    Bottom,
+    Top
+}

@@ -1,0 +1,82 @@
+using System.Net;
+using System.Runtime.CompilerServices;
+using System.Text;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Dalnovo.Tests;
+
+public static class TestEnvironment
+{
+    /// <summary>
+    /// The program keeps its data under the user's ApplicationData folder; the tests get a folder of their own.
+    /// </summary>
+    [ModuleInitializer]
+    public static void Initialize()
+    {
+        var home = Path.Combine(Path.GetTempPath(), $"dalnovo-tests-{Environment.ProcessId}");
+        Directory.CreateDirectory(home);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+    }
+}
+
+/// <summary>
+/// A page server on 127.0.0.1 for the tests: each path answers the bytes and content type given for it.
+/// </summary>
+public sealed class LocalHttpServer : IDisposable
+{
+    private readonly HttpListener _listener = new();
+    private readonly Dictionary<string, (byte[] Body, string ContentType)> _routes = new();
+
+    public string BaseAddress { get; }
+
+    public LocalHttpServer()
+    {
+        var port = FreePort();
+        BaseAddress = $"http://127.0.0.1:{port}";
+        _listener.Prefixes.Add(BaseAddress + "/");
+        _listener.Start();
+        _ = Task.Run(ServeAsync);
+    }
+
+    public LocalHttpServer Add(string path, string body, string contentType = "text/html") =>
+        Add(path, Encoding.UTF8.GetBytes(body), contentType);
+
+    public LocalHttpServer Add(string path, byte[] body, string contentType)
+    {
+        _routes[path] = (body, contentType);
+        return this;
+    }
+
+    public static int FreePort()
+    {
+        var socket = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        socket.Start();
+        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
+        socket.Stop();
+        return port;
+    }
+
+    private async Task ServeAsync()
+    {
+        while (_listener.IsListening)
+        {
+            HttpListenerContext context;
+            try { context = await _listener.GetContextAsync(); }
+            catch (Exception) { return; }
+
+            if (_routes.TryGetValue(context.Request.Url!.AbsolutePath, out var route))
+            {
+                context.Response.ContentType = route.ContentType;
+                await context.Response.OutputStream.WriteAsync(route.Body);
+            }
+            else
+            {
+                context.Response.StatusCode = 404;
+            }
+            context.Response.Close();
+        }
+    }
+
+    public void Dispose() => _listener.Close();
+}
