@@ -68,6 +68,14 @@ public static class ServiceCollectionExtensions
             // Data
             collection.AddSingleton<MouseClickDetection>();
         }
+
+        {
+            // Platform interops. Power is transient: App disposes it on deactivation and resolves a new one.
+            collection.AddSingleton<IWindowInterop, WindowsWindowInterop>();
+            collection.AddTransient<IPowerInterop, WindowsPowerInterop>();
+            collection.AddSingleton<IPermissionInterop, WindowsPermissionInterop>();
+            collection.AddSingleton<IStartupInterop, WindowsStartupInterop>();
+        }
     }
 
     public static void AddWindows(
