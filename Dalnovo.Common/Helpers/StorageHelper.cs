@@ -7,7 +7,7 @@ public static class StorageHelper
     /// </summary>
     public static string GetAppDataPath()
     {
-        var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Dalnovo");
+        var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Dalnovo");
         Directory.CreateDirectory(path);
         return path;
     }
