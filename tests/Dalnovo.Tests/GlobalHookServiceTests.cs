@@ -1,9 +1,9 @@
-using System.Diagnostics;
 using Avalonia;
 using Avalonia.Headless.XUnit;
-using Avalonia.Threading;
 using Dalnovo.Common.Services;
 using SharpHook.Data;
+
+using static Dalnovo.Tests.TestApp;
 
 namespace Dalnovo.Tests;
 
@@ -12,21 +12,6 @@ namespace Dalnovo.Tests;
 /// </summary>
 public class GlobalHookServiceTests
 {
-    public static void XDoTool(string arguments) =>
-        Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false })!.WaitForExit();
-
-    public static void PumpUntil(Func<bool> condition, int milliseconds = 3000)
-    {
-        var watch = Stopwatch.StartNew();
-        while (!condition() && watch.ElapsedMilliseconds < milliseconds)
-        {
-            Dispatcher.UIThread.RunJobs();
-            Thread.Sleep(20);
-        }
-    }
-
-    public static void Settle(int milliseconds = 300) => PumpUntil(() => false, milliseconds);
-
     [AvaloniaFact]
     public void Hotkey_FiresOnFullCombinationOnly_AndNotAfterUnregister()
     {

@@ -1,15 +1,83 @@
+using System.Diagnostics;
+using System.Reflection;
 using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
-using Avalonia.Themes.Fluent;
+using Avalonia.Threading;
+using Dalnovo.Modules.Clipboard.Services;
+using Dalnovo.Windows.Modules.Clipboard;
+using Microsoft.Extensions.DependencyInjection;
 
 [assembly: AvaloniaTestApplication(typeof(Dalnovo.Tests.TestApp))]
+// One App for the whole run, as in the program: its services and listeners are process-wide.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace Dalnovo.Tests;
 
-public class TestApp : Application
+/// <summary>
+/// The program as its Windows head starts it (its clipboard service in the shared collection, App with a
+/// desktop lifetime), on Avalonia's headless platform; the Windows API stand-in serves the DllImports.
+/// </summary>
+public static class TestApp
 {
-    public override void Initialize() => Styles.Add(new FluentTheme());
+    public static AppBuilder BuildAvaloniaApp()
+    {
+        Composition.ServiceCollection.AddSingleton<IClipboardService, WindowsClipboardService>();
+        var builder = AppBuilder.Configure<App>()
+            .UseSkia()
+            .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
+        // The headless session sets the app up without a lifetime; App runs as under the desktop lifetime.
+        typeof(AppBuilder).GetField("_lifetime", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .SetValue(builder, new ClassicDesktopStyleApplicationLifetime());
+        return builder;
+    }
 
-    public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<TestApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+    public static IServiceProvider Services =>
+        (IServiceProvider)typeof(App).GetField("_services", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+
+    public static T Get<T>() where T : notnull => Services.GetRequiredService<T>();
+
+    /// <summary>
+    /// Runs the Windows API stand-in's winclip command, as another program would, and gives its output.
+    /// </summary>
+    public static string Winclip(params string[] arguments)
+    {
+        var directory = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(directory!.FullName, "stubs/winapi/bin/winclip")))
+            directory = directory.Parent;
+        var start = new ProcessStartInfo(Path.Combine(directory.FullName, "stubs/winapi/bin/winclip"))
+            { RedirectStandardOutput = true, UseShellExecute = false };
+        arguments.ToList().ForEach(start.ArgumentList.Add);
+        using var process = Process.Start(start)!;
+        var output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return output;
+    }
+
+    public static void XDoTool(string arguments) =>
+        Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false })!.WaitForExit();
+
+    /// <summary>
+    /// Presses the keys together for a moment, as a user does (the hook stand-in polls the key state).
+    /// </summary>
+    public static void Chord(string keys)
+    {
+        XDoTool($"keydown {keys}");
+        Settle(150);
+        XDoTool($"keyup {keys}");
+    }
+
+    public static bool PumpUntil(Func<bool> condition, int milliseconds = 5000)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (watch.ElapsedMilliseconds > milliseconds) return false;
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(20);
+        }
+        return true;
+    }
+
+    public static void Settle(int milliseconds = 300) => PumpUntil(() => false, milliseconds);
 }

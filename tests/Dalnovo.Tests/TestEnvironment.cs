@@ -1,5 +1,6 @@
 using System.Net;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Text;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -8,6 +9,9 @@ namespace Dalnovo.Tests;
 
 public static class TestEnvironment
 {
+    [DllImport("libc")]
+    private static extern int setenv(string name, string value, int overwrite);
+
     /// <summary>
     /// The program keeps its data under the user's ApplicationData folder; the tests get a folder of their own.
     /// </summary>
@@ -17,6 +21,9 @@ public static class TestEnvironment
         var home = Path.Combine(Path.GetTempPath(), $"dalnovo-tests-{Environment.ProcessId}");
         Directory.CreateDirectory(home);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+        // The Windows API stand-in reads the native environment, which Environment.SetEnvironmentVariable leaves as is.
+        Environment.SetEnvironmentVariable("WINAPI_STUB_DIR", Path.Combine(home, "winapi"));
+        setenv("WINAPI_STUB_DIR", Path.Combine(home, "winapi"), 1);
     }
 }
 
