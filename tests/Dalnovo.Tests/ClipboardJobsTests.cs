@@ -23,15 +23,17 @@ namespace Dalnovo.Tests;
 /// </summary>
 public class ClipboardJobsTests
 {
-    public static ClipboardWindow Window => App.ClipboardWindow!;
-    public static ClipboardViewModel ViewModel => (ClipboardViewModel)Window.DataContext!;
-    public static ListBox ListBox => Window.GetVisualDescendants().OfType<ListBox>().First();
+    public static ClipboardWindow MainWindow => App.ClipboardWindow!;
+    public static ClipboardViewModel ViewModel => (ClipboardViewModel)MainWindow.DataContext!;
+    public static ListBox ListBox => MainWindow.GetVisualDescendants().OfType<ListBox>().First();
 
     /// <summary>
     /// Shows the window with an empty history.
     /// </summary>
     public static void ShowEmpty()
     {
+        // Lets a capture of the previous test's clipboard writes land first.
+        Settle(400);
         var settingsService = Get<ISettingsService>();
         var settings = settingsService.GetSettings();
         if (settings.HistoryRetentionDays != 30 || !settings.ClipboardToggleShortcutKeys.SequenceEqual(new SettingsData().ClipboardToggleShortcutKeys))
@@ -42,13 +44,13 @@ public class ClipboardJobsTests
             App.ActivateClipboardToggleHotkey();
         }
 
-        Get<IDataCachingService>().CleanupAsync(ignoreCutoffDate: true).GetAwaiter().GetResult();
-        if (!Window.IsVisible)
+        Run(Get<IDataCachingService>().CleanupAsync(ignoreCutoffDate: true));
+        if (!MainWindow.IsVisible)
         {
-            Window.Show();
-            _ = Window.AnimateShow();
+            MainWindow.Show();
+            _ = MainWindow.AnimateShow();
         }
-        Assert.True(PumpUntil(() => Window.IsVisible && Get<IClipboardService>().IsMonitoring));
+        Assert.True(PumpUntil(() => MainWindow.IsVisible && Get<IClipboardService>().IsMonitoring));
         ViewModel.LoadItemsCommand.Execute(true);
         Assert.True(PumpUntil(() => ViewModel.ClipboardHistory.Count == 0));
     }
@@ -71,8 +73,8 @@ public class ClipboardJobsTests
         }
 
         ShowEmpty();
-        Assert.IsType<ClipboardViewModel>(Window.DataContext);
-        Assert.NotNull(Window.GetVisualDescendants().OfType<Dalnovo.Modules.Clipboard.Views.ClipboardView>().Single());
+        Assert.IsType<ClipboardViewModel>(MainWindow.DataContext);
+        Assert.NotNull(MainWindow.GetVisualDescendants().OfType<Dalnovo.Modules.Clipboard.Views.ClipboardView>().Single());
     }
 
     [AvaloniaFact]
@@ -119,7 +121,7 @@ public class ClipboardJobsTests
             var first = ViewModel.ClipboardHistory[0];
             Assert.IsType(card, first);
             Assert.Equal(contentType, first.ContentType);
-            Assert.NotNull(dataCaching.GetItemByAsync(x => x.Hash == first.Data!.Hash).GetAwaiter().GetResult());
+            Assert.NotNull(Run(dataCaching.GetItemByAsync(x => x.Hash == first.Data!.Hash)));
         }
 
         var image = (ClipboardImageItemViewModel)ViewModel.ClipboardHistory[0];
@@ -130,12 +132,12 @@ public class ClipboardJobsTests
         Winclip("text", "Plain words from another program");
         var moved = CaptureFirst<ClipboardTextItemViewModel>(x => x.Data is ClipboardTextData { Content: "Plain words from another program" });
         Assert.Equal(count, ViewModel.ClipboardHistory.Count);
-        Assert.Equal(count, dataCaching.GetItemsAsync(pageSize: 200).GetAwaiter().GetResult().Items.Count());
+        Assert.Equal(count, Run(dataCaching.GetItemsAsync(pageSize: 200)).Items.Count());
         Assert.Equal("Text", moved.ContentType);
 
         // The card shows the app that copied, the time, the type and its metadata.
-        Window.UpdateLayout();
-        var view = Window.GetVisualDescendants().OfType<ClipboardItemView>().First(v => v.DataContext == moved);
+        MainWindow.UpdateLayout();
+        var view = MainWindow.GetVisualDescendants().OfType<ClipboardItemView>().First(v => v.DataContext == moved);
         var texts = view.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToList();
         Assert.Contains("Plain words from another program", texts);
         Assert.Contains(moved.AppName, texts);
@@ -149,13 +151,13 @@ public class ClipboardJobsTests
         var dataCaching = Get<IDataCachingService>();
         var start = DateTime.UtcNow.AddMinutes(-100);
         for (var i = 0; i < 60; i++)
-            dataCaching.PersistTextItem(new ClipboardTextData(null, null, null, $"entry {i}", ETextFormat.Unknown, timestamp: start.AddMinutes(i))).GetAwaiter().GetResult();
+            Run(dataCaching.PersistTextItem(new ClipboardTextData(null, null, null, $"entry {i}", ETextFormat.Unknown, timestamp: start.AddMinutes(i))));
 
         ViewModel.LoadItemsCommand.Execute(true);
         Assert.True(PumpUntil(() => ViewModel.ClipboardHistory.Count == 50));
         Assert.Equal("entry 59", ((ClipboardTextData)ViewModel.ClipboardHistory[0].Data!).Content);
 
-        Window.UpdateLayout();
+        MainWindow.UpdateLayout();
         var scrollViewer = ListBox.FindDescendantOfType<ScrollViewer>()!;
         scrollViewer.Offset = new Avalonia.Vector(scrollViewer.Extent.Width - scrollViewer.Viewport.Width, 0);
         Assert.True(PumpUntil(() => ViewModel.ClipboardHistory.Count == 60));
@@ -163,9 +165,9 @@ public class ClipboardJobsTests
 
         ListBox.SelectedIndex = 55;
         ListBox.Focus();
-        Window.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
+        MainWindow.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
         Assert.True(PumpUntil(() => ViewModel.ClipboardHistory.Count == 50 && ListBox.SelectedIndex == 0));
-        Assert.True(Window.IsVisible);
+        Assert.True(MainWindow.IsVisible);
     }
 
     [AvaloniaFact]
@@ -176,23 +178,23 @@ public class ClipboardJobsTests
         var folder = Directory.CreateTempSubdirectory("search").FullName;
         var file = Path.Combine(folder, "Needle-notes.TXT");
         File.WriteAllText(file, "x");
-        dataCaching.PersistTextItem(new ClipboardTextData(null, "Editor", null, "a haystack", ETextFormat.Unknown)).GetAwaiter().GetResult();
-        dataCaching.PersistTextItem(new ClipboardTextData(null, "Editor", null, "the NEEDLE in text", ETextFormat.Unknown)).GetAwaiter().GetResult();
-        dataCaching.PersistUrlItem(new ClipboardUrlData(null, "Browser", "https://example.com", "Needles and pins", null)).GetAwaiter().GetResult();
-        dataCaching.PersistFileItem(new ClipboardFileData(null, "Files", [new ClipboardFileInfo("c", false, false, ".TXT", "Needle-notes.TXT", file, 1)])).GetAwaiter().GetResult();
+        Run(dataCaching.PersistTextItem(new ClipboardTextData(null, "Editor", null, "a haystack", ETextFormat.Unknown)));
+        Run(dataCaching.PersistTextItem(new ClipboardTextData(null, "Editor", null, "the NEEDLE in text", ETextFormat.Unknown)));
+        Run(dataCaching.PersistUrlItem(new ClipboardUrlData(null, "Browser", "https://example.com", "Needles and pins", null)));
+        Run(dataCaching.PersistFileItem(new ClipboardFileData(null, "Files", [new ClipboardFileInfo("c", false, false, ".TXT", "Needle-notes.TXT", file, 1)])));
         ViewModel.LoadItemsCommand.Execute(true);
         Assert.True(PumpUntil(() => ViewModel.ClipboardHistory.Count == 4));
 
-        var searchBox = Window.GetVisualDescendants().OfType<TextBox>().Single(t => t.Name == "SearchTextBox");
+        var searchBox = MainWindow.GetVisualDescendants().OfType<TextBox>().Single(t => t.Name == "SearchTextBox");
         searchBox.Focus();
-        Window.KeyTextInput("needle");
+        MainWindow.KeyTextInput("needle");
         Assert.Equal("needle", ViewModel.SearchText);
         Settle(200);
         Assert.Equal(4, ViewModel.ClipboardHistory.Count);
         Assert.True(PumpUntil(() => ViewModel.ClipboardHistory.Count == 3));
         Assert.DoesNotContain(ViewModel.ClipboardHistory, x => x.Data is ClipboardTextData { Content: "a haystack" });
 
-        Window.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
+        MainWindow.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
         Assert.True(string.IsNullOrEmpty(ViewModel.SearchText));
         Assert.True(PumpUntil(() => ViewModel.ClipboardHistory.Count == 4));
     }
@@ -208,9 +210,9 @@ public class ClipboardJobsTests
 
         ListBox.SelectedIndex = 1;
         ListBox.Focus();
-        Window.KeyPressQwerty(PhysicalKey.Enter, RawInputModifiers.None);
+        MainWindow.KeyPressQwerty(PhysicalKey.Enter, RawInputModifiers.None);
 
-        Assert.True(PumpUntil(() => !Window.IsVisible));
+        Assert.True(PumpUntil(() => !MainWindow.IsVisible));
         Assert.True(PumpUntil(() => Winclip("show").Contains("text: picked text")));
         Assert.Contains(@"rtf: {\rtf1 picked}", Winclip("show"));
     }
@@ -243,21 +245,23 @@ public class ClipboardJobsTests
         Settle(500);
 
         Chord("super+shift+v");
-        Assert.True(PumpUntil(() => !Window.IsVisible));
+        Assert.True(PumpUntil(() => !MainWindow.IsVisible));
         Chord("super+shift+v");
-        Assert.True(PumpUntil(() => Window.IsVisible));
+        Assert.True(PumpUntil(() => MainWindow.IsVisible));
+        Settle(400);
 
         ListBox.Focus();
-        Window.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
-        Assert.True(PumpUntil(() => !Window.IsVisible));
+        MainWindow.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
+        Assert.True(PumpUntil(() => !MainWindow.IsVisible));
 
         Chord("super+shift+v");
-        Assert.True(PumpUntil(() => Window.IsVisible));
+        Assert.True(PumpUntil(() => MainWindow.IsVisible));
+        Settle(400);
         Settle(300);
-        var outside = Window.Position.Y > 600 ? 100 : Window.Position.Y + (int)Window.Height + 50;
+        var outside = MainWindow.Position.Y > 600 ? 100 : MainWindow.Position.Y + (int)MainWindow.Height + 50;
         XDoTool($"mousemove 20 {outside} mousedown 1");
         Settle(150);
         XDoTool("mouseup 1");
-        Assert.True(PumpUntil(() => !Window.IsVisible));
+        Assert.True(PumpUntil(() => !MainWindow.IsVisible));
     }
 }

@@ -7,6 +7,7 @@ using Avalonia.Threading;
 using Dalnovo.Modules.Clipboard.Services;
 using Dalnovo.Windows.Modules.Clipboard;
 using Microsoft.Extensions.DependencyInjection;
+using Velopack;
 
 [assembly: AvaloniaTestApplication(typeof(Dalnovo.Tests.TestApp))]
 // One App for the whole run, as in the program: its services and listeners are process-wide.
@@ -22,6 +23,7 @@ public static class TestApp
 {
     public static AppBuilder BuildAvaloniaApp()
     {
+        VelopackApp.Build().Run();
         Composition.ServiceCollection.AddSingleton<IClipboardService, WindowsClipboardService>();
         var builder = AppBuilder.Configure<App>()
             .UseSkia()
@@ -80,4 +82,15 @@ public static class TestApp
     }
 
     public static void Settle(int milliseconds = 300) => PumpUntil(() => false, milliseconds);
+
+    /// <summary>
+    /// Waits for a task while the UI thread keeps running, since the program's awaits come back to it.
+    /// </summary>
+    public static T Run<T>(Task<T> task)
+    {
+        Assert.True(PumpUntil(() => task.IsCompleted, 10000));
+        return task.GetAwaiter().GetResult();
+    }
+
+    public static void Run(Task task) => Run(task.ContinueWith(t => { t.GetAwaiter().GetResult(); return 0; }));
 }
