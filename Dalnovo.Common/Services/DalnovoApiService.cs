@@ -5,7 +5,7 @@ namespace Dalnovo.Common.Services;
 /// </summary>
 public class DalnovoApiService : IDalnovoApiService
 {
-    private const string ApiAddress = "https://api.example/v1";
+    private static string ApiAddress => Environment.GetEnvironmentVariable("DALNOVO_API_URL") ?? "https://api.example/v1";
 
     private readonly HttpClient _httpClient = new() { Timeout = TimeSpan.FromSeconds(30) };
 

@@ -48,7 +48,7 @@ public class ClipboardJobsTests
         if (!MainWindow.IsVisible)
         {
             MainWindow.Show();
-            _ = MainWindow.AnimateShow();
+            Run(MainWindow.AnimateShow());
         }
         Assert.True(PumpUntil(() => MainWindow.IsVisible && Get<IClipboardService>().IsMonitoring));
         ViewModel.LoadItemsCommand.Execute(true);

@@ -175,7 +175,7 @@ public class SettingsJobsTests
     }
 
     [AvaloniaFact]
-    public void TrayItems_ToggleClipboard_OpenSettings_AndUpdateDoesNothingWithoutUpdate()
+    public void TrayItems_ToggleClipboard_AndOpenSettings()
     {
         ShowEmpty();
         var menu = TrayIcon.GetIcons(Application.Current!)!.Single().Menu!.Items.OfType<NativeMenuItem>().ToList();
@@ -190,8 +190,5 @@ public class SettingsJobsTests
         Raise("Settings");
         Assert.True(App.SettingsWindow!.IsVisible);
         App.SettingsWindow.Close();
-
-        Raise("Update now");
-        Assert.False(menu.Single(x => x.Header == "Update now").IsVisible);
     }
 }

@@ -8,6 +8,7 @@ using Dalnovo.Modules.Clipboard.Services;
 using Dalnovo.Windows.Modules.Clipboard;
 using Microsoft.Extensions.DependencyInjection;
 using Velopack;
+using Velopack.Locators;
 
 [assembly: AvaloniaTestApplication(typeof(Dalnovo.Tests.TestApp))]
 // One App for the whole run, as in the program: its services and listeners are process-wide.
@@ -23,7 +24,8 @@ public static class TestApp
 {
     public static AppBuilder BuildAvaloniaApp()
     {
-        VelopackApp.Build().Run();
+        // The installer's part: Velopack is told that version 1.0.0 is installed.
+        VelopackApp.Build().SetLocator(new TestVelopackLocator("Dalnovo", "1.0.0", TestEnvironment.PackagesDir, null)).Run();
         Composition.ServiceCollection.AddSingleton<IClipboardService, WindowsClipboardService>();
         var builder = AppBuilder.Configure<App>()
             .UseSkia()

@@ -24,6 +24,31 @@ public static class TestEnvironment
         // The Windows API stand-in reads the native environment, which Environment.SetEnvironmentVariable leaves as is.
         Environment.SetEnvironmentVariable("WINAPI_STUB_DIR", Path.Combine(home, "winapi"));
         setenv("WINAPI_STUB_DIR", Path.Combine(home, "winapi"), 1);
+        Environment.SetEnvironmentVariable("DALNOVO_UPDATES_URL", MakeUpdateFeed(Path.Combine(home, "feed")));
+    }
+
+    public static string PackagesDir => Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME")!, "packages");
+
+    /// <summary>
+    /// A local release feed, written by hand as vpk would, offering version 2.0.0 on this machine's channel.
+    /// </summary>
+    private static string MakeUpdateFeed(string folder)
+    {
+        Directory.CreateDirectory(folder);
+        var package = Path.Combine(folder, "Dalnovo-2.0.0-full.nupkg");
+        using (var zip = System.IO.Compression.ZipFile.Open(package, System.IO.Compression.ZipArchiveMode.Create))
+        using (var writer = new StreamWriter(zip.CreateEntry("Dalnovo.nuspec").Open()))
+            writer.Write("<package><metadata><id>Dalnovo</id><version>2.0.0</version></metadata></package>");
+
+        var bytes = File.ReadAllBytes(package);
+        var arch = RuntimeInformation.ProcessArchitecture.ToString().ToLowerInvariant();
+        File.WriteAllText(Path.Combine(folder, $"releases.stable-linux-{arch}.json"), $$"""
+            {"Assets":[{"PackageId":"Dalnovo","Version":"2.0.0","Type":"Full","FileName":"Dalnovo-2.0.0-full.nupkg",
+            "SHA1":"{{Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(bytes))}}",
+            "SHA256":"{{Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(bytes))}}",
+            "Size":{{bytes.Length}},"NotesMarkdown":"Faster search."}]}
+            """);
+        return folder;
     }
 }
 

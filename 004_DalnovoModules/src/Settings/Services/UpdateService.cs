@@ -19,7 +19,7 @@ public class UpdateService : IUpdateService
         // Each platform and architecture reads its own channel, e.g. "stable-win-x64"; an unknown
         // OS or CPU yields an empty part such as "stable--x64".
         _updateManager = new UpdateManager(
-            "https://updates.example/releases",
+            Environment.GetEnvironmentVariable("DALNOVO_UPDATES_URL") ?? "https://updates.example/releases",
             new UpdateOptions { ExplicitChannel = $"stable-{Platform}-{Arch}" }
         );
     }

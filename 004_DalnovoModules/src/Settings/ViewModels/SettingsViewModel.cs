@@ -171,7 +171,7 @@ public partial class SettingsViewModel : ObservableObject
 		try
 		{
 			using var client = new HttpClient();
-			var response = await client.GetStringAsync("https://storage.example/app/desktop-news.md");
+			var response = await client.GetStringAsync(Environment.GetEnvironmentVariable("DALNOVO_NEWS_URL") ?? "https://storage.example/app/desktop-news.md");
 
 			await Dispatcher.UIThread.InvokeAsync(() =>
 			{
@@ -247,7 +247,7 @@ public partial class SettingsViewModel : ObservableObject
 				Encoding.UTF8,
 				"application/json");
 
-			var response = await client.PostAsync("https://app.example/api/waitlist", content);
+			var response = await client.PostAsync(Environment.GetEnvironmentVariable("DALNOVO_WAITLIST_URL") ?? "https://app.example/api/waitlist", content);
 			var result = JsonConvert.DeserializeObject<WaitlistResponse>(await response.Content.ReadAsStringAsync());
 
 			// Success needs both an HTTP success status and Success true in the body. Otherwise
