@@ -111,6 +111,26 @@ public class SettingsJobsTests
     }
 
     [AvaloniaFact]
+    public void Donate_CopiesTheAddressWithFeedback()
+    {
+        App.ShowSettingsWindow();
+        var window = App.SettingsWindow!;
+        var viewModel = (SettingsViewModel)window.DataContext!;
+        Button Named(string name) => window.GetLogicalDescendants().OfType<Button>().Single(b => b.Name == name);
+
+        Named("DonateButton").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Assert.True(viewModel.IsDonateContentVisible);
+        var ethereum = Named("EthereumButton");
+        Assert.Equal(viewModel.EthereumAddress, ((TextBlock)ethereum.Content!).Text);
+
+        ethereum.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Assert.True(PumpUntil(() => ethereum.Content is TextBlock { Text: "✓ Copied" }));
+        Assert.Equal(viewModel.EthereumAddress, Run(window.Clipboard!.GetTextAsync()));
+        Assert.True(PumpUntil(() => ethereum.Content is TextBlock text && text.Text == viewModel.EthereumAddress, 4000));
+        window.Close();
+    }
+
+    [AvaloniaFact]
     public void LaunchAtStartup_WritesAndRemovesTheRunValue()
     {
         var runValue = Path.Combine(Environment.GetEnvironmentVariable("WINAPI_STUB_DIR")!,
@@ -169,8 +189,10 @@ public class SettingsJobsTests
         AddEntry("forty days old", 40);
         AddEntry("recent", 1);
 
+        // The clean runs on its own thread over the program's shared database context: it is left alone meanwhile.
         scheduler.StartScheduler();
-        Assert.True(PumpUntil(() => Run(Get<IDataCachingService>().GetItemByAsync(x => x.Text == "forty days old")) is null));
+        Settle(1500);
+        Assert.Null(Run(Get<IDataCachingService>().GetItemByAsync(x => x.Text == "forty days old")));
         Assert.NotNull(Run(Get<IDataCachingService>().GetItemByAsync(x => x.Text == "recent")));
     }
 

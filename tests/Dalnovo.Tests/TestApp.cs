@@ -67,7 +67,7 @@ public static class TestApp
     public static void Chord(string keys)
     {
         XDoTool($"keydown {keys}");
-        Settle(150);
+        Settle(300);
         XDoTool($"keyup {keys}");
     }
 
