@@ -69,7 +69,6 @@ public class ClipboardJobsTests
         {
             var context = scope.ServiceProvider.GetRequiredService<ClipboardDbContext>();
             Assert.Empty(context.Database.GetPendingMigrations());
-            Assert.True(context.Items.Count() >= 0);
         }
 
         ShowEmpty();

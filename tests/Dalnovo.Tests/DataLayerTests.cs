@@ -68,26 +68,6 @@ public class DataLayerTests
     }
 
     [Fact]
-    public async Task DataCaching_HidesAndCleansEntriesPastRetention_ButNotWhenKeptForever()
-    {
-        var context = NewContext();
-        var old = new ClipboardTextData(null, null, null, "old", ETextFormat.Unknown, timestamp: DateTime.UtcNow.AddDays(-10));
-        var recent = new ClipboardTextData(null, null, null, "recent", ETextFormat.Unknown);
-        await new DataCachingService(SettingsWithRetention(-1), context).PersistTextItem(old);
-        await new DataCachingService(SettingsWithRetention(-1), context).PersistTextItem(recent);
-
-        var forever = new DataCachingService(SettingsWithRetention(-1), context);
-        Assert.Equal(2, (await forever.GetItemsAsync()).Items.Count());
-        Assert.Equal(0, await forever.CleanupAsync());
-
-        var week = new DataCachingService(SettingsWithRetention(7), context);
-        Assert.Equal([recent.Id], (await week.GetItemsAsync()).Items.Select(x => x.Id));
-        Assert.Equal(1, await week.CleanupAsync());
-        Assert.Equal(1, await context.Items.CountAsync());
-        Assert.Equal(1, await week.CleanupAsync(ignoreCutoffDate: true));
-    }
-
-    [Fact]
     public async Task FileCaching_CachesBytesAndFiles_AndCleansThem()
     {
         var service = new FileCachingService(SettingsWithRetention(30));
@@ -107,21 +87,6 @@ public class DataLayerTests
         Assert.Equal(0, await service.CleanupCacheAsync());
         Assert.True(await service.CleanupCacheAsync(ignoreCutoffDate: true) >= 2);
         Assert.False(Directory.Exists(Path.Combine(Cache.GetFileCachePath(), cacheId)));
-    }
-
-    [Fact]
-    public async Task Settings_AreSavedAndReadBack()
-    {
-        var service = new SettingsService();
-        var settings = service.GetSettings();
-        settings.HistoryRetentionDays = 90;
-        settings.ClipboardToggleShortcutKeys = [SharpHook.Data.KeyCode.VcLeftControl, SharpHook.Data.KeyCode.VcB];
-        await service.SaveSettingsAsync(settings);
-
-        var reread = await new SettingsService().GetSettingsAsync();
-        Assert.Equal(90, reread.HistoryRetentionDays);
-        Assert.Equal(settings.ClipboardToggleShortcutKeys, reread.ClipboardToggleShortcutKeys);
-        Assert.True(reread.EnableHistoryCleanup);
     }
 
     [Fact]

@@ -57,6 +57,7 @@ public class SettingsJobsTests
         Assert.True(PumpUntil(() => ViewModel.ClipboardHistory.Count == 1));
 
         viewModel.SelectedHistoryDuration = viewModel.HistoryDurations.Single(x => x.Duration == -1);
+        Assert.Equal(0, Run(Get<IDataCachingService>().CleanupAsync()));
         ViewModel.LoadItemsCommand.Execute(true);
         Assert.True(PumpUntil(() => ViewModel.ClipboardHistory.Count == 2));
 
