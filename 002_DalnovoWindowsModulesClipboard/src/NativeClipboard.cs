@@ -93,8 +93,9 @@ internal static class NativeClipboard
             if (handle == IntPtr.Zero)
                 return (null, formatName, 0);
 
-            // DIB data is passed to Avalonia's Bitmap stream constructor as is, with no file
-            // header added; any decode failure is caught below and gives a null image.
+            // DIB data has no file header, so one is put in front of it before it is passed to
+            // Avalonia's Bitmap stream constructor; any decode failure is caught below and gives a
+            // null image.
             if (format == CF_DIB || format == CF_DIBV5)
             {
                 // 处理设备无关位图格式
@@ -110,8 +111,21 @@ internal static class NativeClipboard
                     if (size == 0)
                         return (null, formatName, 0);
 
-                    var data = new byte[size];
-                    Marshal.Copy(ptr, data, 0, data.Length);
+                    var data = new byte[14 + size];
+                    Marshal.Copy(ptr, data, 14, (int)size);
+
+                    // BITMAPFILEHEADER: "BM", the file size, and the offset of the pixels behind the
+                    // info header, its colour masks (BI_BITFIELDS with a 40-byte header) and its
+                    // colour table.
+                    var headerSize = BitConverter.ToInt32(data, 14);
+                    var bitCount = BitConverter.ToUInt16(data, 14 + 14);
+                    var colorsUsed = BitConverter.ToInt32(data, 14 + 32);
+                    var masksSize = headerSize == 40 && BitConverter.ToInt32(data, 14 + 16) == 3 ? 12 : 0;
+                    var colorsSize = 4 * (colorsUsed != 0 ? colorsUsed : bitCount <= 8 ? 1 << bitCount : 0);
+                    data[0] = (byte)'B';
+                    data[1] = (byte)'M';
+                    BitConverter.GetBytes(data.Length).CopyTo(data, 2);
+                    BitConverter.GetBytes(14 + headerSize + masksSize + colorsSize).CopyTo(data, 10);
 
                     using var ms = new MemoryStream(data);
                     var bitmap = new Bitmap(ms);
@@ -406,9 +420,10 @@ internal static class NativeClipboard
         try
         {
             // 根据格式类型直接进行解码
+            // The HTML format is UTF-8 whatever the system code page.
             return isUnicode
                 ? Marshal.PtrToStringUni(ptr)
-                : Marshal.PtrToStringAnsi(ptr);
+                : format == CF_HTML ? Marshal.PtrToStringUTF8(ptr) : Marshal.PtrToStringAnsi(ptr);
         }
         catch (Exception)
         {
@@ -587,8 +602,9 @@ internal static class NativeClipboard
                 // continued inside the switch; the else branch is a guard.
                 if (clipboardFormat == CF_RTF || clipboardFormat == CF_HTML)
                 {
-                    // RTF和HTML使用ANSI编码
-                    textBytes = GetSystemAnsiEncoding().GetBytes(text);
+                    // RTF使用ANSI编码
+                    // The HTML format is UTF-8 whatever the system code page.
+                    textBytes = clipboardFormat == CF_HTML ? System.Text.Encoding.UTF8.GetBytes(text) : GetSystemAnsiEncoding().GetBytes(text);
                 }
                 else
                 {

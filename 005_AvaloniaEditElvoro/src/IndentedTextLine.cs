@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
 
 using Avalonia;
 using Avalonia.Media;
@@ -56,10 +58,23 @@ internal sealed class IndentedTextLine : TextLine
     public override double WidthIncludingTrailingWhitespace =>
         Indent + _inner.WidthIncludingTrailingWhitespace;
 
+    // Bounds are shifted by the indent, as the drawn glyphs are, so selections cover them.
     public override IReadOnlyList<TextBounds> GetTextBounds(int firstTextSourceCharacterIndex, int textLength)
     {
-        return _inner.GetTextBounds(firstTextSourceCharacterIndex, textLength);
+        var shift = new Vector(Indent, 0);
+        return _inner.GetTextBounds(firstTextSourceCharacterIndex, textLength)
+            .Select(bounds => NewTextBounds(bounds.Rectangle.Translate(shift), bounds.FlowDirection, bounds.TextRunBounds
+                .Select(run => NewTextRunBounds(run.Rectangle.Translate(shift), run.TextSourceCharacterIndex, run.Length, run.TextRun))
+                .ToList()))
+            .ToList();
     }
+
+    // Avalonia builds text bounds through internal constructors only.
+    [UnsafeAccessor(UnsafeAccessorKind.Constructor)]
+    private static extern TextBounds NewTextBounds(Rect bounds, FlowDirection flowDirection, IList<TextRunBounds> runBounds);
+
+    [UnsafeAccessor(UnsafeAccessorKind.Constructor)]
+    private static extern TextRunBounds NewTextRunBounds(Rect bounds, int firstCharacterIndex, int length, TextRun textRun);
 
     // Collapsing produces a new collapsed line; we re-wrap it so the indent survives
     // when the line is later drawn or hit-tested again.

@@ -27,6 +27,7 @@ typedef void *HANDLE;
 typedef uint16_t WCHAR;
 
 #define CF_TEXT 1
+#define CF_DIB 8
 #define CF_UNICODETEXT 13
 #define CF_HDROP 15
 #define ERROR_SUCCESS 0
@@ -507,9 +508,9 @@ int main(int argc, char **argv)
     if (!strcmp(command, "resume")) return raise_power_event("18");   /* PBT_APMRESUMEAUTOMATIC */
 
     int writes = !strcmp(command, "text") || !strcmp(command, "rtf") || !strcmp(command, "html")
-                 || !strcmp(command, "files") || !strcmp(command, "image");
+                 || !strcmp(command, "files") || !strcmp(command, "image") || !strcmp(command, "dib");
     if (!writes && strcmp(command, "show")) {
-        fprintf(stderr, "usage: winclip text TEXT | rtf RTF TEXT | html HTML TEXT | files PATH... | image FILE.png | show | suspend | resume\n");
+        fprintf(stderr, "usage: winclip text TEXT | rtf RTF TEXT | html HTML TEXT | files PATH... | image FILE.png | dib FILE.bmp | show | suspend | resume\n");
         return 2;
     }
 
@@ -549,6 +550,13 @@ int main(int argc, char **argv)
         if (!png) { fprintf(stderr, "winclip: can't read %s\n", argv[2]); CloseClipboard(); return 1; }
         put(RegisterClipboardFormat("PNG"), png, size);
         free(png);
+    } else if (!strcmp(command, "dib") && argc > 2) {
+        /* As a program that offers only CF_DIB: the bitmap file's data without its 14-byte file header. */
+        size_t size;
+        unsigned char *bmp = read_file(argv[2], &size);
+        if (!bmp || size <= 14) { fprintf(stderr, "winclip: can't read %s\n", argv[2]); CloseClipboard(); return 1; }
+        put(CF_DIB, bmp + 14, size - 14);
+        free(bmp);
     } else {
         fprintf(stderr, "winclip: missing argument\n");
         CloseClipboard();

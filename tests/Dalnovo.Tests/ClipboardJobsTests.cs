@@ -91,6 +91,15 @@ public class ClipboardJobsTests
         var png = Path.Combine(folder, "pixel.png");
         File.WriteAllBytes(png, File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Assets-folder-icon.png")));
         var dataUrl = "data:image/png;base64," + Convert.ToBase64String(File.ReadAllBytes(png));
+        // A 2x2 bitmap file: its 14-byte file header, a 40-byte info header and 32-bit pixels.
+        var bmp = Path.Combine(folder, "pixels.bmp");
+        using (var writer = new BinaryWriter(File.Create(bmp)))
+        {
+            writer.Write("BM"u8);
+            foreach (var field in new[] { 70, 0, 54, 40, 2, 2, 32 << 16 | 1, 0, 16, 0, 0, 0, 0 })
+                writer.Write(field);
+            writer.Write(Enumerable.Range(0, 16).Select(i => (byte)(i * 16)).ToArray());
+        }
 
         var cases = new (string[] Winclip, Type Card, string ContentType)[]
         {
@@ -108,6 +117,7 @@ public class ClipboardJobsTests
             (["files", NewFile("a.txt"), NewFile("b.txt")], typeof(ClipboardFilesItemViewModel), "Files"),
             (["files", Directory.CreateTempSubdirectory("folder").FullName], typeof(ClipboardFolderItemViewModel), "Folder"),
             (["image", png], typeof(ClipboardImageItemViewModel), "Image"),
+            (["dib", bmp], typeof(ClipboardImageItemViewModel), "Image"),
             (["text", dataUrl], typeof(ClipboardImageItemViewModel), "Image"),
         };
 
@@ -141,6 +151,12 @@ public class ClipboardJobsTests
         Assert.Contains("Plain words from another program", texts);
         Assert.Contains(moved.AppName, texts);
         Assert.Contains("32 characters", texts);
+
+        // A cut-off data URL can't be stored; capture goes on with the next copy.
+        Winclip("text", "data:image/png;base64,abc");
+        Settle(400);
+        Winclip("text", "after a cut-off data URL");
+        CaptureFirst<ClipboardTextItemViewModel>(x => x.Data is ClipboardTextData { Content: "after a cut-off data URL" });
     }
 
     [AvaloniaFact]
@@ -156,10 +172,20 @@ public class ClipboardJobsTests
         Assert.True(PumpUntil(() => ViewModel.ClipboardHistory.Count == 50));
         Assert.Equal("entry 59", ((ClipboardTextData)ViewModel.ClipboardHistory[0].Data!).Content);
 
+        // A copy while the first page is shown makes room by dropping the oldest card, which the next page brings back.
+        Winclip("text", "copied meanwhile");
+        CaptureFirst<ClipboardTextItemViewModel>(x => x.Data is ClipboardTextData { Content: "copied meanwhile" });
+        Assert.Equal(50, ViewModel.ClipboardHistory.Count);
+
         MainWindow.UpdateLayout();
         var scrollViewer = ListBox.FindDescendantOfType<ScrollViewer>()!;
-        scrollViewer.Offset = new Avalonia.Vector(scrollViewer.Extent.Width - scrollViewer.Viewport.Width, 0);
-        Assert.True(PumpUntil(() => ViewModel.ClipboardHistory.Count == 60));
+        void ScrollToEnd()
+        {
+            MainWindow.UpdateLayout();
+            scrollViewer.Offset = new Avalonia.Vector(scrollViewer.Extent.Width - scrollViewer.Viewport.Width, 0);
+        }
+        ScrollToEnd();
+        Assert.True(PumpUntil(() => ViewModel.ClipboardHistory.Count == 61));
         Assert.Equal("entry 0", ((ClipboardTextData)ViewModel.ClipboardHistory[^1].Data!).Content);
 
         ListBox.SelectedIndex = 55;
@@ -167,6 +193,10 @@ public class ClipboardJobsTests
         MainWindow.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
         Assert.True(PumpUntil(() => ViewModel.ClipboardHistory.Count == 50 && ListBox.SelectedIndex == 0));
         Assert.True(MainWindow.IsVisible);
+
+        ScrollToEnd();
+        Assert.True(PumpUntil(() => ViewModel.ClipboardHistory.Count == 61));
+        Assert.Equal("entry 0", ((ClipboardTextData)ViewModel.ClipboardHistory[^1].Data!).Content);
     }
 
     [AvaloniaFact]
@@ -214,6 +244,12 @@ public class ClipboardJobsTests
         Assert.True(PumpUntil(() => !MainWindow.IsVisible));
         Assert.True(PumpUntil(() => Winclip("show").Contains("text: picked text")));
         Assert.Contains(@"rtf: {\rtf1 picked}", Winclip("show"));
+
+        // With nothing to pick, Enter only hides the window.
+        ShowEmpty();
+        ListBox.Focus();
+        MainWindow.KeyPressQwerty(PhysicalKey.Enter, RawInputModifiers.None);
+        Assert.True(PumpUntil(() => !MainWindow.IsVisible));
     }
 
     [AvaloniaFact]

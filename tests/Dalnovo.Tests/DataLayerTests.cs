@@ -57,9 +57,11 @@ public class DataLayerTests
         Assert.Null(second.NextCursor);
         Assert.NotNull(second.PreviousCursor);
 
+        // Back from the second page: the rows just before it, newest first, and forward again from there.
         var back = await service.GetItemsAsync(previousCursor: second.PreviousCursor, pageSize: 2);
-        Assert.Contains(back.Items, x => x.Id == files.Id);
-        Assert.DoesNotContain(back.Items, x => x.Id == text.Id);
+        Assert.Equal([files.Id, url.Id], back.Items.Select(x => x.Id));
+        Assert.Equal([text.Id], (await service.GetItemsAsync(back.NextCursor, pageSize: 2)).Items.Select(x => x.Id));
+        Assert.Equal([url.Id], (await service.GetItemsAsync(previousCursor: second.PreviousCursor, pageSize: 1)).Items.Select(x => x.Id));
 
         var storedFiles = Assert.IsType<ClipboardFileData>(await service.GetItemByAsync(x => x.Hash == files.Hash));
         Assert.Equal(("a.txt", file, 1), (storedFiles.Files[0].OriginalName, storedFiles.Files[0].OriginalPath, storedFiles.FilesCount));

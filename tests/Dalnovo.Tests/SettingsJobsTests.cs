@@ -127,6 +127,9 @@ public class SettingsJobsTests
         ethereum.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         Assert.True(PumpUntil(() => ethereum.Content is TextBlock { Text: "✓ Copied" }));
         Assert.Equal(viewModel.EthereumAddress, Run(window.Clipboard!.GetTextAsync()));
+        // A second click during the feedback still ends with the address shown.
+        ethereum.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Settle(2500);
         Assert.True(PumpUntil(() => ethereum.Content is TextBlock text && text.Text == viewModel.EthereumAddress, 4000));
         window.Close();
     }

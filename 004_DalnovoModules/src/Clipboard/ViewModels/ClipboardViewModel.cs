@@ -148,16 +148,25 @@ public partial class ClipboardViewModel : ObservableObject, IAsyncDisposable
             // The flag is set even if cleanup throws, so a second DisposeAsync never retries the
             // cleanup.
             _disposed = true;
+            await _searchTimer.DisposeAsync();
+            _searchCancellationTokenSource?.Cancel();
+            _searchCancellationTokenSource?.Dispose();
         }
     }
 
     [RelayCommand]
     private void ClearHistoryItems()
     {
-        // The list is trimmed back to the first page. The cursors are left untouched, so a further
-        // page load continues from the last fetched position.
+        // The list is trimmed back to the first page, and a further page load continues after the
+        // last row kept.
+        if (ClipboardHistory.Count <= PageSize)
+            return;
+
         while (ClipboardHistory.Count > PageSize)
             ClipboardHistory.RemoveAt(ClipboardHistory.Count - 1);
+
+        _paginationHasMore = true;
+        _nextCursor = DataCachingService.CreateCursor(ClipboardHistory[^1].Data!.Timestamp, ClipboardHistory[^1].Data!.Id);
     }
 
     [RelayCommand]
@@ -266,43 +275,51 @@ public partial class ClipboardViewModel : ObservableObject, IAsyncDisposable
 
     private async void OnClipboardChanged(object? sender, ClipboardChangedEventArgs e)
     {
-        // Content whose hash is already stored is not cached again. The existing entry is moved to
-        // the top, or re-added if it is not in the loaded pages.
-        var existingData = await _dataCachingService.GetItemByAsync(x => x.Hash == e.Data.Hash);
-        if (existingData != null)
+        try
         {
-            Dispatcher.UIThread.Post(() =>
+            // Content whose hash is already stored is not cached again. The existing entry is moved to
+            // the top, or re-added if it is not in the loaded pages.
+            var existingData = await _dataCachingService.GetItemByAsync(x => x.Hash == e.Data.Hash);
+            if (existingData != null)
             {
-                var existingViewModel = ClipboardHistory.FirstOrDefault(x => x.Data == existingData);
-                if (existingViewModel is not null)
+                Dispatcher.UIThread.Post(() =>
                 {
-                    // Move up existing item
-                    ClipboardHistory.Move(ClipboardHistory.IndexOf(existingViewModel), 0);
+                    var existingViewModel = ClipboardHistory.FirstOrDefault(x => x.Data == existingData);
+                    if (existingViewModel is not null)
+                    {
+                        // Move up existing item
+                        ClipboardHistory.Move(ClipboardHistory.IndexOf(existingViewModel), 0);
 
-                    // Select and mark as selected
-                    SelectedItem = existingViewModel;
-                    SelectedIndex = 0;
-                    return;
-                }
+                        // Select and mark as selected
+                        SelectedItem = existingViewModel;
+                        SelectedIndex = 0;
+                        return;
+                    }
 
-                // Create a view model from the entity
-                var viewModel = ResolveViewModel(existingData);
-                if (viewModel is null) return;
+                    // Create a view model from the entity
+                    var viewModel = ResolveViewModel(existingData);
+                    if (viewModel is null) return;
 
-                AddNewItem(viewModel);
-            });
+                    AddNewItem(viewModel);
+                });
 
-            // Return here because there's no need for further processing
-            return;
+                // Return here because there's no need for further processing
+                return;
+            }
+
+            // This is new content: it is cached and persisted first, and only then added to the list
+            // on the UI thread.
+            var resolvedViewModel = await ResolveAndCacheViewModel(e.Data);
+            if (resolvedViewModel is null)
+                return;
+
+            Dispatcher.UIThread.Post(() => AddNewItem(resolvedViewModel));
         }
-
-        // This is new content: it is cached and persisted first, and only then added to the list
-        // on the UI thread.
-        var resolvedViewModel = await ResolveAndCacheViewModel(e.Data);
-        if (resolvedViewModel is null)
-            return;
-
-        Dispatcher.UIThread.Post(() => AddNewItem(resolvedViewModel));
+        catch (Exception)
+        {
+            // Content that can't be read, cached or stored is left out; capture goes on with the
+            // next change.
+        }
     }
 
     private ClipboardItemViewModel? ResolveViewModel(ClipboardData clipboardData)
@@ -546,6 +563,11 @@ public partial class ClipboardViewModel : ObservableObject, IAsyncDisposable
             return;
 
         ClipboardHistory.RemoveAt(ClipboardHistory.Count - 1);
+
+        // The removed row comes back with the next page load, which continues after the last row
+        // kept.
+        _paginationHasMore = true;
+        _nextCursor = DataCachingService.CreateCursor(ClipboardHistory[^1].Data!.Timestamp, ClipboardHistory[^1].Data!.Id);
     }
 
     // When SearchText changes, reset and trigger a debounced load

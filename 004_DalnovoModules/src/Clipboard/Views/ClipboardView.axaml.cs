@@ -28,6 +28,7 @@ public partial class ClipboardView : UserControl
         if (_scrollViewer is null)
             return;
 
+        _scrollViewer.ScrollChanged -= OnScrollChanged;
         _scrollViewer.ScrollChanged += OnScrollChanged;
     }
 
@@ -135,7 +136,7 @@ public partial class ClipboardView : UserControl
 
         ClipboardListBox.ScrollIntoView(0);
         ClipboardListBox.SelectedIndex = 0;
-        ClipboardListBox.SelectedItem = viewModel.ClipboardHistory[0];
+        ClipboardListBox.SelectedItem = viewModel.ClipboardHistory.FirstOrDefault();
         ClipboardListBox.ContainerFromIndex(0)?.Focus();
         LeftArrowButton.IsVisible = false;
 

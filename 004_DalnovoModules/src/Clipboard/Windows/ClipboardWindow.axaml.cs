@@ -60,8 +60,9 @@ public partial class ClipboardWindow : Window
         _x = bounds.X;
         UpdateYPosition(bounds);
 
-        Width = _width;
-        Height = _height;
+        // Width and Height are in Avalonia units, so the pixel sizes are scaled down to them.
+        Width = _width / primaryScreen.Scaling;
+        Height = _height / primaryScreen.Scaling;
         Position = GetVisiblePosition();
     }
 

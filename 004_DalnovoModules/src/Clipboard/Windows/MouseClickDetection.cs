@@ -78,12 +78,12 @@ public sealed class MouseClickDetection : IDisposable
         var windowBounds = new Rect(
             App.ClipboardWindow.Position.X,
             App.ClipboardWindow.Position.Y,
-            App.ClipboardWindow.Width,
-            App.ClipboardWindow.Height);
+            App.ClipboardWindow.Width * App.ClipboardWindow.DesktopScaling,
+            App.ClipboardWindow.Height * App.ClipboardWindow.DesktopScaling);
 
         // Compares screen coordinates from the hook against the window's Position plus its Width
-        // and Height. Position is in pixels while Width and Height are in Avalonia units, so with
-        // display scaling above 100% this rectangle may not cover the whole window.
+        // and Height. Position is in pixels while Width and Height are in Avalonia units, so the
+        // size is scaled to pixels first.
         if (windowBounds.Contains(position))
         {
             return; // Click is inside the window, let it be handled normally

@@ -28,6 +28,8 @@ public partial class SettingsView : UserControl
         },
     };
 
+    private readonly Dictionary<Button, (object? Content, IBrush? Background)> _originalButtonLooks = [];
+
     private SettingsViewModel? ViewModel => DataContext as SettingsViewModel;
 
     public SettingsView()
@@ -204,9 +206,11 @@ public partial class SettingsView : UserControl
     private async Task CopyToClipboardWithFeedback(string text, Button button)
     {
         // The original content and background are kept so the button can be restored after the
-        // feedback.
-        var originalContent = button.Content;
-        var originalBackground = button.Background;
+        // feedback. They are taken at the first click only, since a click during the feedback
+        // would take the feedback for them.
+        if (!_originalButtonLooks.TryGetValue(button, out var originalLook))
+            _originalButtonLooks[button] = originalLook = (button.Content, button.Background);
+        var (originalContent, originalBackground) = originalLook;
 
         try
         {

@@ -199,8 +199,11 @@ namespace Dalnovo.Modules.Clipboard.Services.Caching
             }
 
             // A custom orderBy must agree with the Timestamp/Id comparisons above, or the cursors
-            // will skip or repeat rows.
-            var orderedQuery = orderBy == null ? query.OrderByDescending(x => x.Timestamp).ThenByDescending(x => x.Id) : orderBy(query);
+            // will skip or repeat rows. A backward step orders ascending, so the rows nearest the
+            // cursor come first.
+            var orderedQuery = orderBy != null ? orderBy(query)
+                : isForward ? query.OrderByDescending(x => x.Timestamp).ThenByDescending(x => x.Id)
+                : query.OrderBy(x => x.Timestamp).ThenBy(x => x.Id);
 
             var items = await orderedQuery
                 .Take(pageSize + 1)
@@ -250,13 +253,13 @@ namespace Dalnovo.Modules.Clipboard.Services.Caching
                 }
                 else
                 {
-                    // After a backward step the first item (after the reversal) marks where the
-                    // next forward page starts.
-                    resultNextCursor = CreateCursor(firstItem.Timestamp, firstItem.Id);
+                    // After a backward step the last item (after the reversal) marks where the
+                    // next forward page starts, and the first where a further backward step does.
+                    resultNextCursor = CreateCursor(lastItem.Timestamp, lastItem.Id);
 
                     if (hasMore)
                     {
-                        resultPreviousCursor = CreateCursor(lastItem.Timestamp, lastItem.Id);
+                        resultPreviousCursor = CreateCursor(firstItem.Timestamp, firstItem.Id);
                     }
                 }
             }
@@ -314,7 +317,7 @@ namespace Dalnovo.Modules.Clipboard.Services.Caching
             // Split is limited to two parts, so an Id containing '_' stays whole. The round-trip
             // timestamp contains no '_'. Missing parts or an unparsable date give (null, null),
             // and the caller then ignores the cursor.
-            if (parts.Length != 2 || !DateTime.TryParse(parts[0], out var timestamp))
+            if (parts.Length != 2 || !DateTime.TryParse(parts[0], null, System.Globalization.DateTimeStyles.RoundtripKind, out var timestamp))
             {
                 return (null, null);
             }
@@ -322,7 +325,7 @@ namespace Dalnovo.Modules.Clipboard.Services.Caching
             return (timestamp, parts[1]);
         }
 
-        private static string CreateCursor(DateTime timestamp, string id)
+        public static string CreateCursor(DateTime timestamp, string id)
         {
             // The "O" round-trip format keeps full tick precision, so ParseCursor gets back the
             // exact value used in the equality test.
@@ -334,16 +337,16 @@ namespace Dalnovo.Modules.Clipboard.Services.Caching
             string id,
             CancellationToken cancellationToken)
         {
-            // Finds the nearest item newer than the page's first item. Ascending order plus
-            // FirstOrDefault picks the closest one. Returns null when the page already starts at
-            // the newest row.
+            // Looks for the nearest item newer than the page's first item. The cursor is the page's
+            // first item itself, since a backward step takes the rows strictly newer than its
+            // cursor. Returns null when the page already starts at the newest row.
             var previousItem = await _context.Items.AsNoTracking()
                 .Where(x => (x.Timestamp > timestamp || (x.Timestamp == timestamp && x.Id.CompareTo(id) > 0)))
                 .OrderBy(x => x.Timestamp).ThenBy(x => x.Id)
                 .Select(x => new { x.Timestamp, x.Id })
                 .FirstOrDefaultAsync(cancellationToken);
 
-            return previousItem != null ? CreateCursor(previousItem.Timestamp, previousItem.Id) : null;
+            return previousItem != null ? CreateCursor(timestamp, id) : null;
         }
 
         /// <summary>
