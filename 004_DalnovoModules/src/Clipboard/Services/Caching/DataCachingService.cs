@@ -337,16 +337,13 @@ namespace Dalnovo.Modules.Clipboard.Services.Caching
             string id,
             CancellationToken cancellationToken)
         {
-            // Looks for the nearest item newer than the page's first item. The cursor is the page's
-            // first item itself, since a backward step takes the rows strictly newer than its
-            // cursor. Returns null when the page already starts at the newest row.
-            var previousItem = await _context.Items.AsNoTracking()
-                .Where(x => (x.Timestamp > timestamp || (x.Timestamp == timestamp && x.Id.CompareTo(id) > 0)))
-                .OrderBy(x => x.Timestamp).ThenBy(x => x.Id)
-                .Select(x => new { x.Timestamp, x.Id })
-                .FirstOrDefaultAsync(cancellationToken);
+            // The cursor is the page's first item itself, since a backward step takes the rows
+            // strictly newer than its cursor. Returns null when no row is newer, that is when the
+            // page already starts at the newest row.
+            var hasNewerItem = await _context.Items.AsNoTracking()
+                .AnyAsync(x => (x.Timestamp > timestamp || (x.Timestamp == timestamp && x.Id.CompareTo(id) > 0)), cancellationToken);
 
-            return previousItem != null ? CreateCursor(timestamp, id) : null;
+            return hasNewerItem ? CreateCursor(timestamp, id) : null;
         }
 
         /// <summary>
