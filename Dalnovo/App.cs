@@ -317,7 +317,7 @@ public class App : Application
         if (_updateTrayMenuItem is not null)
         {
             // Restores the header from App.axaml before hiding the item.
-            _updateTrayMenuItem.Header = $"Update now";
+            _updateTrayMenuItem.Header = "Update now";
             _updateTrayMenuItem.IsVisible = false;
         }
     }

@@ -187,7 +187,7 @@ internal static class NativeClipboard
                                         using var ms = new MemoryStream();
 
                                         // 创建占位符位图
-                                        var size2 = new PixelSize(1, 1);
+                                        var placeholderSize = new PixelSize(1, 1);
                                         var dpi = new Vector(96, 96);
 
                                         // 创建占位符位图数据
@@ -204,14 +204,14 @@ internal static class NativeClipboard
                                                 PixelFormat.Bgra8888,
                                                 AlphaFormat.Premul,
                                                 unmanagedPointer,
-                                                size2,
+                                                placeholderSize,
                                                 dpi,
                                                 4);  // 每行4字节
 
                                             // The bitmap is returned while its pixel pointer is
                                             // freed in the finally block; the size reported is the
                                             // 4 placeholder bytes, not the clipboard data size.
-                                            return (placeholder, "BITMAP", (long)placeholderData.Length);
+                                            return (placeholder, "BITMAP", placeholderData.Length);
                                         }
                                         finally
                                         {
@@ -250,7 +250,7 @@ internal static class NativeClipboard
                             builtInDpi,
                             4);  // 每行4字节
 
-                        return (builtInImage, "BITMAP", (long)builtInData.Length);
+                        return (builtInImage, "BITMAP", builtInData.Length);
                     }
                     finally
                     {

@@ -27,15 +27,15 @@ namespace Dalnovo.Modules.Clipboard.Models
         /// </summary>
         private static string ComputeHash(string richContent, string content)
         {
-            var toBeParsed = string.IsNullOrWhiteSpace(content) ? richContent : content;
+            var hashedText = string.IsNullOrWhiteSpace(content) ? richContent : content;
 
             // Both empty gives an empty hash, so such entries compare equal.
-            if (string.IsNullOrEmpty(toBeParsed))
+            if (string.IsNullOrEmpty(hashedText))
                 return string.Empty;
 
             try
             {
-                return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(toBeParsed)));
+                return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(hashedText)));
             }
             catch
             {

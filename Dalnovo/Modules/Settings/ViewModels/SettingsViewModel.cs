@@ -121,8 +121,7 @@ public partial class SettingsViewModel : ObservableObject
 	{
 		_settings.ClipboardWindowPosition = value.Position;
 		_settingsService.SaveSettings(_settings);
-		var window = App.ClipboardWindow;
-		window.SetPositionMode(value.Position);
+		App.ClipboardWindow.SetPositionMode(value.Position);
 	}
 
 	partial void OnSelectedHistoryDurationChanged(ComboBoxHistory value)
@@ -390,7 +389,7 @@ public partial class SettingsViewModel : ObservableObject
 	{
 		// With an empty key array the display shows "Not set" and formatting is skipped.
 		ShortcutDisplay = _settings.ClipboardToggleShortcutKeys.Length > 0 ? 
-			KeyExtensions.FormatKeyCombo(_settings.ClipboardToggleShortcutKeys.ToArray()) : 
+			KeyExtensions.FormatKeyCombo(_settings.ClipboardToggleShortcutKeys) : 
 			"Not set";
 	}
 

@@ -32,8 +32,8 @@ namespace Dalnovo.Modules.Clipboard.Services.Caching
         {
             // Items are de-duplicated by Id only. A second call with the same Id returns silently
             // without updating the stored row.
-            var existingItem = await _context.Items.AnyAsync(x => x.Id == textData.Id);
-            if (existingItem)
+            var itemExists = await _context.Items.AnyAsync(x => x.Id == textData.Id);
+            if (itemExists)
             {
                 return;
             }
@@ -60,8 +60,8 @@ namespace Dalnovo.Modules.Clipboard.Services.Caching
 
         public async Task PersistUrlItem(ClipboardUrlData urlData)
         {
-            var existingItem = await _context.Items.AnyAsync(x => x.Id == urlData.Id);
-            if (existingItem)
+            var itemExists = await _context.Items.AnyAsync(x => x.Id == urlData.Id);
+            if (itemExists)
             {
                 return;
             }
@@ -87,8 +87,8 @@ namespace Dalnovo.Modules.Clipboard.Services.Caching
 
         public async Task PersistFileItem(ClipboardFileData fileData)
         {
-            var existingItem = await _context.Items.AnyAsync(x => x.Id == fileData.Id);
-            if (existingItem)
+            var itemExists = await _context.Items.AnyAsync(x => x.Id == fileData.Id);
+            if (itemExists)
             {
                 return;
             }
@@ -362,21 +362,21 @@ namespace Dalnovo.Modules.Clipboard.Services.Caching
         {
             if (entity.HasText)
             {
-                return new ClipboardTextData(entity.AppId, entity.AppName!, entity.RichText, entity.Text ?? string.Empty, entity.TextFormat, entity.Id, entity.Hash, entity.CacheId, entity.Timestamp)
+                return new ClipboardTextData(entity.AppId, entity.AppName, entity.RichText, entity.Text ?? string.Empty, entity.TextFormat, entity.Id, entity.Hash, entity.CacheId, entity.Timestamp)
                 {
                     IsCached = true,
                 };
             }
             if (entity.HasUrl)
             {
-                return new ClipboardUrlData(entity.AppId, entity.AppName!, entity.Url ?? string.Empty, entity.UrlMetaTitle, entity.UrlMetaDescription, entity.Id, entity.Hash, entity.CacheId, entity.Timestamp)
+                return new ClipboardUrlData(entity.AppId, entity.AppName, entity.Url ?? string.Empty, entity.UrlMetaTitle, entity.UrlMetaDescription, entity.Id, entity.Hash, entity.CacheId, entity.Timestamp)
                 {
                     IsCached = true,
                 };
             }
             else
             {
-                return new ClipboardFileData(entity.AppId, entity.AppName!, entity.Files.Select(file => new ClipboardFileInfo(file.CacheId, file.IsFolder, file.IsVirtual, file.Extension, file.OriginalName, file.OriginalPath, file.SizeBytes, file.Id, file.Hash)).ToList(), entity.Id, entity.CacheId, entity.Hash, entity.Timestamp)
+                return new ClipboardFileData(entity.AppId, entity.AppName, entity.Files.Select(file => new ClipboardFileInfo(file.CacheId, file.IsFolder, file.IsVirtual, file.Extension, file.OriginalName, file.OriginalPath, file.SizeBytes, file.Id, file.Hash)).ToList(), entity.Id, entity.CacheId, entity.Hash, entity.Timestamp)
                 {
                     IsCached = true,
                 };
